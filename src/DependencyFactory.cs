@@ -32,14 +32,19 @@ public class DependencyFactory : DependencyFactoryBase<DependencyFactory>
         // Detector cache settings are registered before the cache type itself, so they are
         // available when the container builds the cache.
         this.RegisterConfig<IDetectorsCacheConfig, DetectorsCacheConfig>();
+        this.RegisterConfig<ITaskDiagnosticConfig, TaskDiagnosticConfig>();
 
         // Register services
         this.RegisterService<MeasurementTask>();
+        this.RegisterService<TaskDiagnostic>();
 
         // Register Traffic Sensor client
         RegisterType<ITrafficSensorClient, TrafficSensorClient>();
 
         // Register detectors cache
         RegisterType<IDetectorsCache, DetectorsCache>();
+
+        // Register alarm cache
+        RegisterType<IAlarmCache, AlarmCache>();
     }
 }

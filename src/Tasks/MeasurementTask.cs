@@ -6,7 +6,6 @@ using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Libs.Messaging;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Client;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Config;
-using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Mapping;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Models;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.WorkerCache;
 using System;
