@@ -34,13 +34,14 @@ public class AlarmCache : IAlarmCache
                 else
                 {
                     Logger.Info("Alarm duplicated - cannot set on cache, merging with existing alarm");
+                    MergeAlarms(alarmsInCurrentWindow, newAlarm);
                 }
             }
         }
         public bool HasSameAlarmGroup(Alarm newAlarm)
         {
             // Two alarms count as the same only when both the asset and the code match. For
-            // example, codes A and B on asset X are both kept, but a second A on X is dropped.
+            // example, codes A and B on asset X are both kept, but a second A on X is merged into the first.
             var result = alarmsInCurrentWindow.Any(existingAlarm =>
             	existingAlarm.AssociatedAsset == newAlarm.AssociatedAsset &&
 		        existingAlarm.Code == newAlarm.Code
