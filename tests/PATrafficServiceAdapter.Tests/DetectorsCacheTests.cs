@@ -10,7 +10,7 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tests;
 /// </summary>
 public class DetectorsCacheTests
 {
-    private static DetectorsCache Cache(bool enabled) =>
+    internal static DetectorsCache Cache(bool enabled) =>
         new DetectorsCache(new DetectorsCacheConfig { EnableAdapterCache = enabled, DeviceType = "DetectionUnit" });
 
     [Fact]

@@ -3,7 +3,6 @@ using Braroro.Elvovia.TC.Libs.Abstractions.Util;
 using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks;
-using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.WorkerCache;
 using Xunit;
 
 namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tests;
@@ -28,7 +27,7 @@ public class MeasurementTaskTests
             config,
             new TrafficSensorClient(new HttpClient(new FakeSensorHandler(sensorData)), sensorConfig),
             sensorConfig,
-            new DetectorsCache(new DetectorsCacheConfig { EnableAdapterCache = true, DeviceType = "DetectionUnit" }));
+            DetectorsCacheTests.Cache(true));
 
         await task.StartAsync(CancellationToken.None);
         var sent = await broker.WaitForAsync(messages);

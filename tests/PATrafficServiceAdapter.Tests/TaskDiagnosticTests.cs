@@ -2,7 +2,6 @@ using Braroro.Elvovia.TC.Libs.DataModels;
 using Braroro.Elvovia.TC.Omnia.AlarmManagerClient;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Config;
 using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks;
-using Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.WorkerCache;
 using Xunit;
 
 namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tests;
@@ -17,7 +16,7 @@ public class TaskDiagnosticTests
             new TrafficSensorClient(new HttpClient(new FakeSensorHandler(FakeSensorHandler.DataForDevices7And42)), FakeSensorHandler.Config()),
             broker,
             new BrokerAlarmManagerClient(broker),
-            new DetectorsCache(new DetectorsCacheConfig { EnableAdapterCache = true, DeviceType = "DetectionUnit" }),
+            DetectorsCacheTests.Cache(true),
             new TaskDiagnosticConfig { Enabled = true, DiagnosticStatusQueue = "diagnostics", StoreTimerInterval = 1 });
 
         await task.StartAsync(CancellationToken.None);
