@@ -26,15 +26,11 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
 			DateTime toDate,
 			System.Threading.CancellationToken ct)
 		{
+			string accessToken;
 			try
 			{
 				// 1) Acquisisco Bearer token
-				var accessToken = await AcquireTokenAsync(ct);
-				// The token is stored on the shared HttpClient's default headers, so every later
-				// request through this client carries it, and concurrent calls overwrite each
-				// other's value.
-				httpClient.DefaultRequestHeaders.Authorization =
-					new AuthenticationHeaderValue("Bearer", accessToken);
+				accessToken = await AcquireTokenAsync(ct);
 			}
 			catch (Exception ex)
 			{
@@ -71,7 +67,11 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
 				Logger.Debug($"Calling TrafficSensor API at {requestUri}");
 
 				// 3) Eseguo GET
-				var response = await httpClient.GetAsync(requestUri, ct);
+				// The token goes on this request alone, not on the shared HttpClient's default
+				// headers, so concurrent calls cannot overwrite each other's value.
+				using var request = new HttpRequestMessage(HttpMethod.Get, requestUri);
+				request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+				var response = await httpClient.SendAsync(request, ct);
 				// A non-2xx status throws HttpRequestException and is handled below.
 				response.EnsureSuccessStatusCode();
 
