@@ -25,6 +25,7 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
         private readonly ITrafficSensorConfig sensorConfig;
         private readonly IDetectorsCache detectorsCache;
         private int noDataCycleCount;
+        private DateTime previousWindowEnd;
         /// <summary>
         /// This is keyed by asset Uid and holds only the latest measurement sent for each asset. It
         /// is kept in memory only and grows by one entry per distinct asset.
@@ -62,14 +63,15 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
             {
                 try
                 {
-                    // Each cycle asks for the window that ends now and reaches back one interval.
-                    // With an interval of 60 that is the last 60 seconds. Cycles are spaced by the
-                    // interval plus the time the cycle itself takes.
+                    // Each cycle asks for the window that ends now and starts where the previous
+                    // one ended, so no time falls between windows although cycles are spaced by the
+                    // interval plus the time the cycle itself takes. The first reaches back one interval.
                     DateTime lastMeasurementTime = DateTime.UtcNow;
                     int interval = config.Timer.Interval;
-                    DateTime from = 
-                        lastMeasurementTime.AddSeconds(-interval);
+                    DateTime from = previousWindowEnd == default ?
+                        lastMeasurementTime.AddSeconds(-interval) : previousWindowEnd;
                     DateTime to = lastMeasurementTime;
+                    previousWindowEnd = to;
 
                     Logger.Debug($"Polling sensor data from {from} to {to}.");
                     var response = await sensorClient.GetTrafficDataAsync(from, to, cancellationToken);
@@ -105,8 +107,10 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
                             }
 
                             // Invia solo se non duplicato
-                            SendAggregatedMeasure(aggregatedMeasure);
-                            lastSentAggregatedMeasurements[associatedAsset.Uid] = aggregatedMeasure;
+                            if (SendAggregatedMeasure(aggregatedMeasure))
+                            {
+                                lastSentAggregatedMeasurements[associatedAsset.Uid] = aggregatedMeasure;
+                            }
 
                             // Gestisci classified
                             if (sensorData.ClassifiedMeasures != null && sensorData.ClassifiedMeasures.Any())
@@ -151,15 +155,14 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
 
                             if (!messageBroker.Send(config.AlarmsOutcomingQueue, new MeasurementCollection(measurement)))
                             {
+                                // The counter is kept, so the next empty cycle sends the alarm again.
                                 Logger.Error("Failed sending alarm measurement.");
-                                // Returning here ends ExecuteAsync entirely, so a single broker
-                                // failure stops all further polling rather than just skipping this
-                                // cycle.
-                                return;
                             }
-
-                            Logger.Error($"Sensor is declared unavailable after {noDataCycleCount} cycles without data.");
-                            noDataCycleCount = 0;
+                            else
+                            {
+                                Logger.Error($"Sensor is declared unavailable after {noDataCycleCount} cycles without data.");
+                                noDataCycleCount = 0;
+                            }
                         }
                         else
                         {
@@ -181,9 +184,6 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
                             if (!messageBroker.Send(config.OutcomingQueue, new MeasurementCollection(measurementOutcoming)))
                             {
                                 Logger.Error("Failed sending no-data measurement.");
-                                // As with the alarm send, a failed send here ends the polling loop
-                                // for good.
-                                return;
                             }
                         }
                     }
@@ -251,21 +251,32 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
         }
 
         /// <summary>
-        /// A failed send is only logged. The caller still records the measurement as last sent for
-        /// the asset.
+        /// A failed send is logged and returns false, so the caller does not record the measurement
+        /// as last sent for the asset.
         /// </summary>
-        private void SendAggregatedMeasure(Measurement measurement)
+        private bool SendAggregatedMeasure(Measurement measurement)
         {
             if (!messageBroker.Send(config.OutcomingQueue, new MeasurementCollection(measurement)))
             {
                 Logger.Error("Failed sending aggregated measurement.");
+                return false;
             }
+            return true;
         }
 
         private void SendClassifiedMeasures(Measurement measurement, TrafficMeasuresSet sensorData, Asset associatedAsset)
         {
-            // The list always starts with the aggregated measurement, so the Any check below
-            // always passes and one message is sent per call.
+            // The aggregated samples were sent already, so the classifications go out on a new
+            // measurement with the same head and no samples. The list always starts with it, so
+            // the Any check below always passes and one message is sent per call.
+            measurement = new Measurement
+            {
+                Type = measurement.Type,
+                MeasurementTime = measurement.MeasurementTime,
+                AssociatedAsset = measurement.AssociatedAsset,
+                Classifications = new List<MeasurementClassificationData>(),
+                Samples = new List<Sample>()
+            };
             var measuresToSend = new List<Measurement> { measurement };
             int classificationCursor = 0;
             try
@@ -292,9 +303,6 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
                             SampleFactory(DateTime.UtcNow, 100, SampleType.Speed, SampleUnitType.MetersPerSecond, classifiedMeasure.Speed)
                         }
                     };
-                    // This adds the classification to the same Measurement instance that was
-                    // already sent and stored as the last-sent value for this asset. As a result,
-                    // the stored entry ends up carrying these classifications as well.
                     measurement.Classifications.Add(classifiedMeasurementData);
                     classificationCursor++;
                 }
@@ -342,7 +350,8 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
             if (m1 == null || m2 == null) return false;
             
             // Compara head dati principali
-            if (m1.MeasurementTime != m2.MeasurementTime || m1.Samples?.Count != m2.Samples?.Count)
+            // Times are not compared: every measurement is stamped with the current clock.
+            if (m1.Samples?.Count != m2.Samples?.Count)
                 return false;
 
             // Compara ogni sample
@@ -364,9 +373,9 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
             if (s1 == null && s2 == null) return true;
             if (s1 == null || s2 == null) return false;
             
-            // Only the time and the value are compared; sample type, unit, period and accuracy are
-            // ignored.
-            return s1.SampleTime == s2.SampleTime && Equals(s1.Value, s2.Value);
+            // Only the value is compared; the time (always the current clock), sample type, unit,
+            // period and accuracy are ignored.
+            return Equals(s1.Value, s2.Value);
         }
     }
 }

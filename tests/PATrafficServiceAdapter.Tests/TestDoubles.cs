@@ -51,25 +51,37 @@ public class FakeSensorHandler : HttpMessageHandler
 }
 
 /// <summary>
-/// A message broker that keeps what is sent, in order.
+/// A message broker that keeps what is sent, in order; the first FailuresLeft sends fail.
 /// </summary>
 public class RecordingBroker : IMessageBroker
 {
     public ConcurrentQueue<(string Queue, object Message)> Sent { get; } = new();
 
+    public int FailuresLeft { get; set; }
+
     public bool Send(string queue, object message)
     {
+        if (FailuresLeft > 0)
+        {
+            FailuresLeft--;
+            return false;
+        }
+
         Sent.Enqueue((queue, message));
         return true;
     }
 
     public async Task<List<(string Queue, object Message)>> WaitForAsync(int count)
     {
-        for (var waited = 0; Sent.Count < count && waited < 100; waited++)
+        await WaitUntilAsync(() => Sent.Count >= count);
+        return Sent.Take(count).ToList();
+    }
+
+    public static async Task WaitUntilAsync(Func<bool> condition)
+    {
+        for (var waited = 0; !condition() && waited < 100; waited++)
         {
             await Task.Delay(100);
         }
-
-        return Sent.Take(count).ToList();
     }
 }
