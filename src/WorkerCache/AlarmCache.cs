@@ -120,8 +120,20 @@ public class AlarmCache : IAlarmCache
                                 Alarms = alarmsList
                             };
                             // Each asset gets its own call, so three assets in one window give
-                            // three sends to the same queue.
-                            alarmManagerClient.SendSnapshots(assetAlarms, AlarmsOutcomingQueue);
+                            // three sends to the same queue. A failed call puts that asset's alarms
+                            // back for the next window and goes on with the other assets.
+                            try
+                            {
+                                alarmManagerClient.SendSnapshots(assetAlarms, AlarmsOutcomingQueue);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.Error(ex, $"Flush - error sending the alarms of asset {assetUid}.");
+                                foreach (var alarm in alarmsList)
+                                {
+                                    alarmsInCurrentWindow.Enqueue(alarm);
+                                }
+                            }
                         }
                         Logger.Info($"{currentAlarmsInWindow.Count} Alarms flushed.");
                     }
@@ -129,8 +141,8 @@ public class AlarmCache : IAlarmCache
             }
             catch (Exception ex)
             {
-                // The window has already been cleared at this point. Alarms from a failed send are
-                // logged, not queued again.
+                // A failed send is handled per asset above; any other error here is only logged,
+                // and the window stays cleared.
                 Logger.Error("Flush - error: " + ex.Message, ex);
             }
         }

@@ -11,7 +11,17 @@ public class AlarmCacheTests
     {
         public List<(AssetAlarms Snapshot, string Queue)> Sent { get; } = new();
 
-        public void SendSnapshots(AssetAlarms assetAlarms, string queue) => Sent.Add((assetAlarms, queue));
+        public string FailingAsset { get; set; }
+
+        public void SendSnapshots(AssetAlarms assetAlarms, string queue)
+        {
+            if (assetAlarms.AssetUid == FailingAsset)
+            {
+                throw new InvalidOperationException("The alarm manager is not reachable.");
+            }
+
+            Sent.Add((assetAlarms, queue));
+        }
     }
 
     private static Alarm NewAlarm(string asset, string code, DateTime start, params Parameter[] parameters) =>
@@ -42,5 +52,18 @@ public class AlarmCacheTests
         Assert.Equal("3; 5", merged.Parameters.Single(parameter => parameter.Key == "cycles").Value);
         Assert.Equal("1", merged.Parameters.Single(parameter => parameter.Key == "lane").Value);
         Assert.Empty(cache.GetAllCurrentAlarms());
+    }
+
+    [Fact]
+    public void FlushGoesOnAfterAFailedSnapshotAndKeepsItsAlarmsForTheNextWindow()
+    {
+        var alarmManager = new RecordingAlarmManagerClient { FailingAsset = "TD-1" };
+        var cache = new AlarmCache(alarmManager);
+
+        cache.SetAlarms(new[] { NewAlarm("TD-1", "NO_DATA", DateTime.UtcNow), NewAlarm("TD-2", "NO_DATA", DateTime.UtcNow) });
+        cache.Flush("alarms");
+
+        Assert.Equal("TD-2", Assert.Single(alarmManager.Sent).Snapshot.AssetUid);
+        Assert.Equal("TD-1", Assert.Single(cache.GetAllCurrentAlarms()).AssociatedAsset);
     }
 }
