@@ -75,6 +75,8 @@ public class TaskDiagnostic : HostedServiceBase {
         null,
         TimeSpan.Zero,
         TimeSpan.FromMinutes(this.config.StoreTimerInterval));
+        // Stopping the service disposes the timer, so no cycle starts after shutdown.
+        cancellationToken.Register(() => this.statusTimer.Dispose());
 
         return Task.CompletedTask;
     }
@@ -160,8 +162,11 @@ public class TaskDiagnostic : HostedServiceBase {
             Logger.Info($"[Diagnostic] Device {asset.Description}({status.AssociatedAsset}) => Status {status.Status} at {status.StatusTime}");
         }
 
-        // Clearing after the send means the next batch holds only entries added after this flush.
-        this.assetDiagnostics.Clear();
+        // Removing only the sent entries means the next batch holds the entries added after the
+        // snapshot, including those of an overlapping cycle.
+        foreach (var status in statuses) {
+            this.assetDiagnostics.TryRemove(new KeyValuePair<string, DiagnosticStatus>(status.AssociatedAsset, status));
+        }
     }
 
     /// <summary>
