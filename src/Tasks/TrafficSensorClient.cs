@@ -44,10 +44,10 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
 			try
 			{
 				// 2) Costruisco URL: baseUrl.AbsolutePath + TrafficDataPath + query string
-				var uriBuilder = new Uri(sensorConfig.BaseUrl);
+				var baseUri = new Uri(sensorConfig.BaseUrl);
 				// Joins paths with exactly one slash, e.g. "/api/" plus "/traffic" gives
 				// "/api/traffic".
-				var basePath   = uriBuilder.AbsolutePath.TrimEnd('/')
+				var basePath   = baseUri.AbsolutePath.TrimEnd('/')
 				                         + "/"
 				                         + sensorConfig.TrafficDataPath.TrimStart('/');
 
@@ -58,7 +58,7 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
 				var queryStr = $"fromDate={fromStr}&toDate={toStr}";
 
 				// Keeps scheme, host and port from BaseUrl, replacing its path and query.
-				var requestUri = new UriBuilder(uriBuilder)
+				var requestUri = new UriBuilder(baseUri)
 				{
 					Path  = basePath,
 					Query = queryStr
