@@ -5,10 +5,7 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter;
 /// <summary>
 /// Entry point for the Traffic Sensor Service Adapter console application.
 /// </summary>
-#pragma warning disable RCS1102 // Make class static.
 public static class Program
-#pragma warning restore RCS1102 // Make class static.
-
 {
     /// <summary>
     /// The main entry point for the Microservice application.
