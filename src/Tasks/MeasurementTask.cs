@@ -66,11 +66,10 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
                     // Each cycle asks for the window that ends now and starts where the previous
                     // one ended, so no time falls between windows although cycles are spaced by the
                     // interval plus the time the cycle itself takes. The first reaches back one interval.
-                    DateTime lastMeasurementTime = DateTime.UtcNow;
+                    DateTime to = DateTime.UtcNow;
                     int interval = config.Timer.Interval;
                     DateTime from = previousWindowEnd == default ?
-                        lastMeasurementTime.AddSeconds(-interval) : previousWindowEnd;
-                    DateTime to = lastMeasurementTime;
+                        to.AddSeconds(-interval) : previousWindowEnd;
                     previousWindowEnd = to;
 
                     Logger.Debug($"Polling sensor data from {from} to {to}.");
@@ -227,7 +226,7 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
         {
             try
             {
-                var aggregatedMeasure = new Measurement
+                return new Measurement
                 {
                     Type = MeasurementType.Normal,
                     MeasurementTime = DateTime.UtcNow,
@@ -240,8 +239,6 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
                         SampleFactory(DateTime.UtcNow, 100, SampleType.Concentration, SampleUnitType.Percent, sensorData.AggregatedMeasure.OccupancyRate)
                     }
                 };
-
-                return aggregatedMeasure;
             }
             catch (Exception ex)
             {
@@ -349,7 +346,6 @@ namespace Braroro.Elvovia.TC.Omnia.PATrafficServiceAdapter.Tasks
             // Null on either side counts as different, so the measurement is sent.
             if (m1 == null || m2 == null) return false;
             
-            // Compara head dati principali
             // Times are not compared: every measurement is stamped with the current clock.
             if (m1.Samples?.Count != m2.Samples?.Count)
                 return false;

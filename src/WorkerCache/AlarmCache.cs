@@ -42,11 +42,10 @@ public class AlarmCache : IAlarmCache
         {
             // Two alarms count as the same only when both the asset and the code match. For
             // example, codes A and B on asset X are both kept, but a second A on X is merged into the first.
-            var result = alarmsInCurrentWindow.Any(existingAlarm =>
+            return alarmsInCurrentWindow.Any(existingAlarm =>
             	existingAlarm.AssociatedAsset == newAlarm.AssociatedAsset &&
 		        existingAlarm.Code == newAlarm.Code
             );
-            return result;
         }
         private void MergeAlarms(ConcurrentQueue<Alarm> alarmsInCurrentWindow, Alarm newAlarm)
         {
